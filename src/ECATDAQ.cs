@@ -9,7 +9,7 @@ namespace ECATDAQ_Ns
         /// <summary>
         /// Used to clear unmanaged buffers; size is in bytes.
         /// </summary>
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", EntryPoint = "RtlZeroMemory")]
         public static extern void ZeroMemory(IntPtr addr, int size);   //使用WINAPI函数ZeroMemory
 
         // ------------------------------ Error code ------------------------------------

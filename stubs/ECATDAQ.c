@@ -1,0 +1,154 @@
+/* Stand-in for the native EtherCAT master library ECATDAQ.dll. No EtherCAT bus is driven: a
+   simulated rig of two slaves answers on whichever of this machine's network adapters
+   ECDAQ_Init names, with its outputs wired back to its inputs. */
+#include <net/if.h>
+#include <stdint.h>
+#include <string.h>
+#include <time.h>
+
+enum { NoErr = 0, ExceedAdapterNumber = 3, FindDeviceErr = 4, FindAdapterErr = 6,
+       WriteDataErr = 8, StateErr = 9 };
+
+typedef struct {
+    uint16_t wSize, wExtDeviceID;
+    uint32_t dwVendorID, dwProductID, dwVersionID;
+    uint16_t wOutputSize, wInputSize, wOutputMapIndex, wInputMapIndex;
+    uint16_t wDIChNum, wDOChNum, wAIVoltageChNum, wAICurrentChNum;
+    uint16_t wAOVoltageChNum, wAOCurrentChNum, wCTRChNum, wCOMNum;
+} ECDAQ_DEVICE_INFO;
+
+typedef struct {
+    const char *name;
+    uint16_t ext;
+    uint32_t vendor, product, version;
+    uint16_t di, dout, ai, aov, aoc;
+} SLAVE;
+
+#define SLAVES 2
+#define IMAGE 10
+static const SLAVE rig[SLAVES] = {
+    { "SIM-DIO16", 0x1001, 0x123, 0x2016, 0x10000, 2, 2, 0, 0, 0 },
+    { "SIM-AIO4",  0x1002, 0x123, 0x4004, 0x10000, 0, 0, 4, 2, 2 },
+};
+
+static uint16_t found, adapter, running;
+
+static int adapter_count(void)
+{
+    struct if_nameindex *list = if_nameindex(), *p;
+    int n = 0;
+    if (!list) return 0;
+    for (p = list; p->if_index; p++) n++;
+    if_freenameindex(list);
+    return n;
+}
+
+static uint16_t output_size(int s) { return rig[s].dout + 2 * (rig[s].aov + rig[s].aoc); }
+static uint16_t input_size(int s) { return rig[s].di + 2 * rig[s].ai; }
+
+static uint16_t output_map(int s)
+{
+    uint16_t at = 0;
+    while (s--) at += output_size(s);
+    return at;
+}
+
+static uint16_t input_map(int s)
+{
+    uint16_t at = 0;
+    while (s--) at += input_size(s);
+    return at;
+}
+
+uint16_t ECDAQ_GetDllVer(uint32_t *ver)
+{
+    *ver = 0x00010000;
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetAdapterInfo(uint16_t *total, uint16_t no, char *name)
+{
+    struct if_nameindex *list = if_nameindex();
+    *total = (uint16_t)adapter_count();
+    if (!list || no >= *total) {
+        if_freenameindex(list);
+        return ExceedAdapterNumber;
+    }
+    strcpy(name, list[no].if_name);
+    if_freenameindex(list);
+    return NoErr;
+}
+
+uint16_t ECDAQ_Init(uint16_t no, uint16_t *total)
+{
+    if (no >= adapter_count()) {
+        *total = 0;
+        return ExceedAdapterNumber;
+    }
+    found = *total = SLAVES;
+    adapter = no;
+    return NoErr;
+}
+
+uint16_t ECDAQ_Close(void)
+{
+    if (running) return StateErr;
+    found = 0;
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetDeviceName(uint32_t dev, char *name)
+{
+    if (dev >= found) return FindDeviceErr;
+    strcpy(name, rig[dev].name);
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetDeviceInfo(uint32_t dev, ECDAQ_DEVICE_INFO *info)
+{
+    const SLAVE *s;
+    if (dev >= found) return FindDeviceErr;
+    s = &rig[dev];
+    info->wExtDeviceID = s->ext;
+    info->dwVendorID = s->vendor;
+    info->dwProductID = s->product;
+    info->dwVersionID = s->version;
+    info->wOutputSize = output_size(dev);
+    info->wInputSize = input_size(dev);
+    info->wOutputMapIndex = output_map(dev);
+    info->wInputMapIndex = input_map(dev);
+    info->wDIChNum = s->di;
+    info->wDOChNum = s->dout;
+    info->wAIVoltageChNum = s->ai;
+    info->wAOVoltageChNum = s->aov;
+    info->wAOCurrentChNum = s->aoc;
+    info->wAICurrentChNum = info->wCTRChNum = info->wCOMNum = 0;
+    return NoErr;
+}
+
+static uint16_t check_adapter(uint16_t no)
+{
+    if (!found) return FindDeviceErr;
+    return no == adapter ? NoErr : FindAdapterErr;
+}
+
+uint16_t ECDAQ_StartDeviceOpTask(uint16_t no, uint16_t cycle_ms, uint32_t wc_errors)
+{
+    uint16_t err = check_adapter(no);
+    if (!err) running = 1;
+    return err;
+}
+
+uint16_t ECDAQ_StopDeviceOpTask(uint16_t no)
+{
+    uint16_t err = check_adapter(no);
+    if (!err) running = 0;
+    return err;
+}
+
+uint16_t ECDAQ_DelayUs(uint32_t us)
+{
+    struct timespec t = { us / 1000000, (long)(us % 1000000) * 1000 };
+    while (nanosleep(&t, &t)) ;
+    return NoErr;
+}
