@@ -32,6 +32,7 @@ static const SLAVE rig[SLAVES] = {
 };
 
 static uint16_t found, adapter, running;
+static uint8_t outputs[IMAGE], inputs[IMAGE];
 
 static int adapter_count(void)
 {
@@ -87,6 +88,8 @@ uint16_t ECDAQ_Init(uint16_t no, uint16_t *total)
     }
     found = *total = SLAVES;
     adapter = no;
+    memset(outputs, 0, IMAGE);
+    memset(inputs, 0, IMAGE);
     return NoErr;
 }
 
@@ -150,5 +153,87 @@ uint16_t ECDAQ_DelayUs(uint32_t us)
 {
     struct timespec t = { us / 1000000, (long)(us % 1000000) * 1000 };
     while (nanosleep(&t, &t)) ;
+    return NoErr;
+}
+
+/* One exchange cycle of the rig wired back to itself, while the op task runs. */
+static void exchange(void)
+{
+    if (running) memcpy(inputs, outputs, IMAGE);
+}
+
+uint16_t ECDAQ_SetRxPDOData(const uint8_t *value, uint32_t n)
+{
+    if (n > IMAGE) return WriteDataErr;
+    memcpy(outputs, value, n);
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetRxPDOData(uint8_t *value, uint32_t n)
+{
+    if (n > IMAGE) return WriteDataErr;
+    memcpy(value, outputs, n);
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetTxPDOData(uint8_t *value, uint32_t n)
+{
+    if (n > IMAGE) return WriteDataErr;
+    exchange();
+    memcpy(value, inputs, n);
+    return NoErr;
+}
+
+uint16_t ECDAQ_WriteDO(uint32_t dev, uint16_t port, uint8_t value)
+{
+    if (dev >= found) return FindDeviceErr;
+    if (port >= rig[dev].dout) return WriteDataErr;
+    outputs[output_map(dev) + port] = value;
+    return NoErr;
+}
+
+uint16_t ECDAQ_ReadDI(uint32_t dev, uint16_t port, uint8_t *value)
+{
+    if (dev >= found) return FindDeviceErr;
+    if (port >= rig[dev].di) return WriteDataErr;
+    exchange();
+    *value = inputs[input_map(dev) + port];
+    return NoErr;
+}
+
+uint16_t ECDAQ_WriteAOVoltageH(uint32_t dev, uint16_t ch, uint16_t range, uint16_t value)
+{
+    uint8_t *word;
+    if (dev >= found) return FindDeviceErr;
+    if (ch >= rig[dev].aov + rig[dev].aoc || (range > 3 && range != 16 && range != 17))
+        return WriteDataErr;
+    word = &outputs[output_map(dev) + rig[dev].dout + 2 * ch];
+    word[0] = (uint8_t)value;
+    word[1] = (uint8_t)(value >> 8);
+    return NoErr;
+}
+
+static uint32_t ai_word(uint32_t dev, uint16_t ch)
+{
+    const uint8_t *word = &inputs[input_map(dev) + rig[dev].di + 2 * ch];
+    return word[0] | (uint32_t)word[1] << 8;
+}
+
+uint16_t ECATDAQ_ReadAIH(uint32_t dev, uint16_t ch, uint32_t *value)
+{
+    if (dev >= found) return FindDeviceErr;
+    if (ch >= rig[dev].ai) return WriteDataErr;
+    exchange();
+    *value = ai_word(dev, ch);
+    return NoErr;
+}
+
+uint16_t ECDAQ_ReadAIALLH(uint32_t dev, uint16_t n, uint32_t *values)
+{
+    uint16_t ch;
+    if (dev >= found) return FindDeviceErr;
+    if (n > rig[dev].ai) return WriteDataErr;
+    exchange();
+    for (ch = 0; ch < n; ch++) values[ch] = ai_word(dev, ch);
     return NoErr;
 }
