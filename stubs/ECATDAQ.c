@@ -34,6 +34,12 @@ static const SLAVE rig[SLAVES] = {
 static uint16_t found, adapter, running;
 static uint8_t outputs[IMAGE], inputs[IMAGE];
 
+/* Each slave's object dictionary: the objects written so far, the identity object first. */
+#define OBJECTS 32
+typedef struct { uint16_t index; uint8_t sub; uint32_t value; } OBJECT;
+static OBJECT dictionary[SLAVES][OBJECTS];
+static int objects[SLAVES];
+
 static int adapter_count(void)
 {
     struct if_nameindex *list = if_nameindex(), *p;
@@ -90,6 +96,12 @@ uint16_t ECDAQ_Init(uint16_t no, uint16_t *total)
     adapter = no;
     memset(outputs, 0, IMAGE);
     memset(inputs, 0, IMAGE);
+    for (int s = 0; s < SLAVES; s++) {
+        OBJECT identity[3] = { { 0x1018, 1, rig[s].vendor }, { 0x1018, 2, rig[s].product },
+                               { 0x1018, 3, rig[s].version } };
+        memcpy(dictionary[s], identity, sizeof identity);
+        objects[s] = 3;
+    }
     return NoErr;
 }
 
@@ -236,4 +248,71 @@ uint16_t ECDAQ_ReadAIALLH(uint32_t dev, uint16_t n, uint32_t *values)
     exchange();
     for (ch = 0; ch < n; ch++) values[ch] = ai_word(dev, ch);
     return NoErr;
+}
+
+static OBJECT *find_object(uint32_t dev, uint16_t index, uint8_t sub)
+{
+    for (int i = 0; i < objects[dev]; i++)
+        if (dictionary[dev][i].index == index && dictionary[dev][i].sub == sub)
+            return &dictionary[dev][i];
+    return 0;
+}
+
+/* Clears the abort code, then checks the device number and an access size of 1, 2 or 4 bytes. */
+static uint16_t check_access(uint32_t dev, uint16_t size, uint32_t *abort_code)
+{
+    *abort_code = 0;
+    if (dev >= found) return FindDeviceErr;
+    if (size == 1 || size == 2 || size == 4) return NoErr;
+    *abort_code = 0x06070010;
+    return WriteDataErr;
+}
+
+static uint32_t size_mask(uint16_t size)
+{
+    return size == 4 ? 0xFFFFFFFFu : (1u << 8 * size) - 1;
+}
+
+uint16_t ECDAQ_SetSdoDataObject(uint32_t dev, uint16_t index, uint8_t sub, uint16_t size,
+                                uint32_t value, uint32_t *abort_code)
+{
+    OBJECT *object;
+    uint16_t err = check_access(dev, size, abort_code);
+    if (err) return err;
+    object = find_object(dev, index, sub);
+    if (!object) {
+        if (objects[dev] == OBJECTS) return WriteDataErr;
+        object = &dictionary[dev][objects[dev]++];
+        object->index = index;
+        object->sub = sub;
+    }
+    object->value = value & size_mask(size);
+    return NoErr;
+}
+
+uint16_t ECDAQ_GetSdoDataObject(uint32_t dev, uint16_t index, uint8_t sub, uint16_t size,
+                                uint32_t *value, uint32_t *abort_code)
+{
+    OBJECT *object;
+    uint16_t err = check_access(dev, size, abort_code);
+    if (err) return err;
+    object = find_object(dev, index, sub);
+    if (!object) {
+        *abort_code = 0x06020000;
+        return WriteDataErr;
+    }
+    *value = object->value & size_mask(size);
+    return NoErr;
+}
+
+uint16_t ECDAQ_SetSdoData(uint32_t dev, uint16_t index, uint8_t sub, uint32_t value)
+{
+    uint32_t abort_code;
+    return ECDAQ_SetSdoDataObject(dev, index, sub, 4, value, &abort_code);
+}
+
+uint16_t ECDAQ_GetSdoData(uint32_t dev, uint16_t index, uint8_t sub, uint32_t *value)
+{
+    uint32_t abort_code;
+    return ECDAQ_GetSdoDataObject(dev, index, sub, 4, value, &abort_code);
 }
