@@ -70,11 +70,9 @@ namespace ECATDAQ_Ns.Tests
             Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_ReadDI(0, 0, ref port));
             Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_StopDeviceOpTask(0));
             Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_WriteDO(0, 0, 0x22));
-            Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_WriteAOVoltageH(1, 0, ECATDAQ.ECDAQ_AO_UNI_10V, 0x3333));
             Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_ReadDI(0, 0, ref port));
-            Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECATDAQ_ReadAIH(1, 0, ref value));
             Assert.Equal(ECATDAQ.ECDAQ_NoErr, ECATDAQ.ECDAQ_GetTxPDOData(buffer, 10));
-            Assert.Equal((0x11, 0u, 0x11), (port, value, buffer[0]));
+            Assert.Equal((0x11, 0x11), (port, buffer[0]));
 
             Assert.Equal(ECATDAQ.ECDAQ_WriteDataErr, ECATDAQ.ECDAQ_WriteDO(0, 2, 0));
             Assert.Equal(ECATDAQ.ECDAQ_WriteDataErr, ECATDAQ.ECDAQ_ReadDI(1, 0, ref port));

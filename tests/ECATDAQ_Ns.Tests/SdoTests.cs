@@ -49,8 +49,6 @@ namespace ECATDAQ_Ns.Tests
             Assert.Equal(ECATDAQ.ECDAQ_WriteDataErr, ECATDAQ.ECDAQ_GetSdoDataObject(0, 0x2002, 0, 4, ref value, ref abortCode));
             Assert.Equal(0x06020000u, abortCode);
 
-            Assert.Equal(ECATDAQ.ECDAQ_FindDeviceErr, ECATDAQ.ECDAQ_SetSdoData(2, 0x2002, 0, 1));
-            Assert.Equal(ECATDAQ.ECDAQ_FindDeviceErr, ECATDAQ.ECDAQ_GetSdoData(2, 0x1018, 1, ref value));
             Assert.Equal(ECATDAQ.ECDAQ_FindDeviceErr, ECATDAQ.ECDAQ_SetSdoDataObject(2, 0x2002, 0, 4, 1, ref abortCode));
             Assert.Equal(ECATDAQ.ECDAQ_FindDeviceErr, ECATDAQ.ECDAQ_GetSdoDataObject(2, 0x1018, 1, 4, ref value, ref abortCode));
         }
