@@ -40,12 +40,14 @@ typedef struct { uint16_t index; uint8_t sub; uint32_t value; } OBJECT;
 static OBJECT dictionary[SLAVES][OBJECTS];
 static int objects[SLAVES];
 
-static int adapter_count(void)
+/* Counts this machine's adapters and, when adapter no exists and name is given, copies its name. */
+static uint16_t adapter_count(uint16_t no, char *name)
 {
-    struct if_nameindex *list = if_nameindex(), *p;
-    int n = 0;
+    struct if_nameindex *list = if_nameindex();
+    uint16_t n = 0;
     if (!list) return 0;
-    for (p = list; p->if_index; p++) n++;
+    while (list[n].if_index) n++;
+    if (name && no < n) strcpy(name, list[no].if_name);
     if_freenameindex(list);
     return n;
 }
@@ -75,20 +77,13 @@ uint16_t ECDAQ_GetDllVer(uint32_t *ver)
 
 uint16_t ECDAQ_GetAdapterInfo(uint16_t *total, uint16_t no, char *name)
 {
-    struct if_nameindex *list = if_nameindex();
-    *total = (uint16_t)adapter_count();
-    if (!list || no >= *total) {
-        if_freenameindex(list);
-        return ExceedAdapterNumber;
-    }
-    strcpy(name, list[no].if_name);
-    if_freenameindex(list);
-    return NoErr;
+    *total = adapter_count(no, name);
+    return no < *total ? NoErr : ExceedAdapterNumber;
 }
 
 uint16_t ECDAQ_Init(uint16_t no, uint16_t *total)
 {
-    if (no >= adapter_count()) {
+    if (no >= adapter_count(no, 0)) {
         *total = 0;
         return ExceedAdapterNumber;
     }
