@@ -55,17 +55,11 @@ static uint16_t adapter_count(uint16_t no, char *name)
 static uint16_t output_size(int s) { return rig[s].dout + 2 * (rig[s].aov + rig[s].aoc); }
 static uint16_t input_size(int s) { return rig[s].di + 2 * rig[s].ai; }
 
-static uint16_t output_map(int s)
+/* Byte offset of slave s in an image that holds the slaves one after another, each size(s) long. */
+static uint16_t map_index(int s, uint16_t (*size)(int))
 {
     uint16_t at = 0;
-    while (s--) at += output_size(s);
-    return at;
-}
-
-static uint16_t input_map(int s)
-{
-    uint16_t at = 0;
-    while (s--) at += input_size(s);
+    while (s--) at += size(s);
     return at;
 }
 
@@ -125,8 +119,8 @@ uint16_t ECDAQ_GetDeviceInfo(uint32_t dev, ECDAQ_DEVICE_INFO *info)
     info->dwVersionID = s->version;
     info->wOutputSize = output_size(dev);
     info->wInputSize = input_size(dev);
-    info->wOutputMapIndex = output_map(dev);
-    info->wInputMapIndex = input_map(dev);
+    info->wOutputMapIndex = map_index(dev, output_size);
+    info->wInputMapIndex = map_index(dev, input_size);
     info->wDIChNum = s->di;
     info->wDOChNum = s->dout;
     info->wAIVoltageChNum = s->ai;
@@ -195,7 +189,7 @@ uint16_t ECDAQ_WriteDO(uint32_t dev, uint16_t port, uint8_t value)
 {
     if (dev >= found) return FindDeviceErr;
     if (port >= rig[dev].dout) return WriteDataErr;
-    outputs[output_map(dev) + port] = value;
+    outputs[map_index(dev, output_size) + port] = value;
     return NoErr;
 }
 
@@ -204,7 +198,7 @@ uint16_t ECDAQ_ReadDI(uint32_t dev, uint16_t port, uint8_t *value)
     if (dev >= found) return FindDeviceErr;
     if (port >= rig[dev].di) return WriteDataErr;
     exchange();
-    *value = inputs[input_map(dev) + port];
+    *value = inputs[map_index(dev, input_size) + port];
     return NoErr;
 }
 
@@ -214,7 +208,7 @@ uint16_t ECDAQ_WriteAOVoltageH(uint32_t dev, uint16_t ch, uint16_t range, uint16
     if (dev >= found) return FindDeviceErr;
     if (ch >= rig[dev].aov + rig[dev].aoc || (range > 3 && range != 16 && range != 17))
         return WriteDataErr;
-    word = &outputs[output_map(dev) + rig[dev].dout + 2 * ch];
+    word = &outputs[map_index(dev, output_size) + rig[dev].dout + 2 * ch];
     word[0] = (uint8_t)value;
     word[1] = (uint8_t)(value >> 8);
     return NoErr;
@@ -222,7 +216,7 @@ uint16_t ECDAQ_WriteAOVoltageH(uint32_t dev, uint16_t ch, uint16_t range, uint16
 
 static uint32_t ai_word(uint32_t dev, uint16_t ch)
 {
-    const uint8_t *word = &inputs[input_map(dev) + rig[dev].di + 2 * ch];
+    const uint8_t *word = &inputs[map_index(dev, input_size) + rig[dev].di + 2 * ch];
     return word[0] | (uint32_t)word[1] << 8;
 }
 
